@@ -112,6 +112,9 @@ namespace Ruby
         private static extern void rb_check_type(int val, int type);
 
         [DllImport(RubyDll)]
+        private static extern int rb_type(int val);
+
+        [DllImport(RubyDll)]
         private static extern int rb_int2inum(int i);
 
         [DllImport(RubyDll)]

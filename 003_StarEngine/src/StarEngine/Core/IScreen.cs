@@ -1,0 +1,6 @@
+namespace StarEngine.Core
+{
+	public interface IScreen
+	{
+	}
+}

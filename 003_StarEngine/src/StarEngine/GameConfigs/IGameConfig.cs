@@ -1,0 +1,9 @@
+namespace StarEngine.GameConfigs
+{
+	public interface IGameConfig
+	{
+		IVirtualKeyMap VirtualKeyMap { get; }
+
+		WindowType WindowType { get; }
+	}
+}

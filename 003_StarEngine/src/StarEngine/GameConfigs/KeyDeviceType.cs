@@ -1,0 +1,8 @@
+namespace StarEngine.GameConfigs
+{
+	public enum KeyDeviceType
+	{
+		Keyboard,
+		Joystick,
+	}
+}
