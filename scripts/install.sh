@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Installs the Debian packages that the build, the tests and the program need, when any is missing.
+set -eu
+packages="mono-complete"
+missing=""
+for p in $packages; do
+  dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+  apt-get update
+  DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $missing
+fi
