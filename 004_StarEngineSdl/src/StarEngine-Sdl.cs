@@ -217,6 +217,47 @@ namespace StarEngine.Sdl
 		#endregion
 
 		/// <summary>
+		/// Called once a frame: the hold count of each mapped key, joystick button and direction
+		/// and mouse button goes up by one while it is held and back to 0 when it is released.
+		/// </summary>
+		internal void Update(Screen screen)
+		{
+			int numkeys;
+			IntPtr keyState = sdl.SDL_GetKeyState(out numkeys);
+			foreach (KeyValuePair<Keys, sdl.SDLKey> pair in Input.KeyboardKeyMap)
+				this.KeyboardStatus[pair.Key] = Input.NextStatus(this.KeyboardStatus[pair.Key],
+					System.Runtime.InteropServices.Marshal.ReadByte(keyState, (int)pair.Value) != 0);
+
+			for (int i = 0; i < this.SdlJoysticks.Length; i++)
+			{
+				GamePadStatus gamePadStatus = this.GamePadStatuses[i];
+				for (int button = 0; button < gamePadStatus.ButtonCount; button++)
+					gamePadStatus[button] = Input.NextStatus(gamePadStatus[button],
+						sdl.SDL_JoystickGetButton(this.SdlJoysticks[i], button) != 0);
+
+				// A direction counts as held past half of the axis range.
+				int x = sdl.SDL_JoystickGetAxis(this.SdlJoysticks[i], 0);
+				int y = sdl.SDL_JoystickGetAxis(this.SdlJoysticks[i], 1);
+				gamePadStatus[GamePadDirections.Up] = Input.NextStatus(gamePadStatus[GamePadDirections.Up], y < -16384);
+				gamePadStatus[GamePadDirections.Down] = Input.NextStatus(gamePadStatus[GamePadDirections.Down], 16384 < y);
+				gamePadStatus[GamePadDirections.Left] = Input.NextStatus(gamePadStatus[GamePadDirections.Left], x < -16384);
+				gamePadStatus[GamePadDirections.Right] = Input.NextStatus(gamePadStatus[GamePadDirections.Right], 16384 < x);
+			}
+
+			int mouseX, mouseY;
+			byte mouseButtons = sdl.SDL_GetMouseState(out mouseX, out mouseY);
+			this.MouseButtonStatus[MouseButtons.Left] = Input.NextStatus(this.MouseButtonStatus[MouseButtons.Left], (mouseButtons & sdl.SDL_BUTTON_LMASK) != 0);
+			this.MouseButtonStatus[MouseButtons.Middle] = Input.NextStatus(this.MouseButtonStatus[MouseButtons.Middle], (mouseButtons & sdl.SDL_BUTTON_MMASK) != 0);
+			this.MouseButtonStatus[MouseButtons.Right] = Input.NextStatus(this.MouseButtonStatus[MouseButtons.Right], (mouseButtons & sdl.SDL_BUTTON_RMASK) != 0);
+			this.MouseLocation = new Point(mouseX, mouseY);
+		}
+
+		static int NextStatus(int status, bool held)
+		{
+			return held ? status + 1 : 0;
+		}
+
+		/// <summary>
 		/// Decides whether an input held for status frames counts as pressed on this frame. status
 		/// 0 or less means not held. A negative duration means every held frame. Zero means never.
 		/// Otherwise the first duration frames count, then delay frames are skipped, then it
@@ -603,8 +644,8 @@ namespace StarEngine.Sdl
 		{
 			set
 			{
-				// SDL takes the caption as UTF-8 bytes. The icon title is left null.
-				sdl.SDL_WM_SetCaption(Encoding.UTF8.GetBytes(value), null);
+				// SDL takes the caption as a NUL-terminated UTF-8 string. The icon title is left null.
+				sdl.SDL_WM_SetCaption(Encoding.UTF8.GetBytes(value + "\0"), null);
 			}
 		}
 		#endregion
