@@ -122,6 +122,8 @@ void shim_ruby_init(void)
         int st; ruby_executable_node(ruby_options(4, opts), &st); /* load path and encodings */
     }
     rb_enc_set_default_external(rb_enc_from_encoding(rb_utf8_encoding()));
+    /* 1.8 wrote through C stdio, flushed at exit; Ruby is never finalized here, so $stdout writes at once */
+    rb_funcall(rb_stdout, rb_intern("sync="), 1, Qtrue);
     handles = rb_ary_new();     rb_gc_register_mark_object(handles);
     handle_of = rb_funcall(rb_hash_new(), rb_intern("compare_by_identity"), 0); rb_gc_register_mark_object(handle_of);
     top_self = rb_eval_string("self");  rb_gc_register_mark_object(top_self);
