@@ -25,7 +25,7 @@ namespace StarEngine.Launcher {
 					return;
 				}
 
-				using( GameEnvironment enviro = GameEnvironment.Create( gameConfig ) ) {
+				using( GameEnvironment enviro = GameEnvironment.Create( gameConfig.WindowType ) ) {
 					using( RubyInterpreter interpreter = RubyInterpreter.Create( enviro ) ) {
 						string onError = "StarEngine::show_console\nputs $!.message\nputs $!.backtrace\nStarEngine::activate_console";
 						try {
