@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using StarEngine;
 using StarEngine.Core;
 using StarEngine.Sdl;
@@ -16,8 +18,9 @@ public class GameEnvironmentTests
 	{
 		public int Updates;
 		public bool RunningInUpdate;
+		public int FramesPerSecond = 60;
 		public string Title { get { return "テスト"; } }
-		public int Fps { get { return 60; } }
+		public int Fps { get { return this.FramesPerSecond; } }
 
 		public void Update(IGameEnvironment environment)
 		{
@@ -41,6 +44,43 @@ public class GameEnvironmentTests
 			Assert.Equal(3, game.Updates);
 			Assert.True(game.RunningInUpdate);
 			Assert.False(environment.IsRunning);
+		}
+	}
+
+	[Fact]
+	public void RunKeepsAFrameRateBelowTen()
+	{
+		using (GameEnvironment environment = GameEnvironment.Create(WindowType.Window))
+		{
+			CountingGame game = new CountingGame { FramesPerSecond = 5 };
+			Stopwatch watch = Stopwatch.StartNew();
+			Thread loop = new Thread(() => environment.Run(game)) { IsBackground = true };
+			loop.Start();
+
+			Assert.True(loop.Join(5000));
+			Assert.Equal(3, game.Updates);
+			Assert.InRange(watch.ElapsedMilliseconds, 500, 1500);
+		}
+	}
+
+	[DllImport("libSDL-1.2.so.0")]
+	static extern int SDL_PushEvent(ref Sdl.SDL.SDL_Event sdlEvent);
+
+	[Fact]
+	public void RunEndsOnAQuitEventBehindOtherEvents()
+	{
+		using (GameEnvironment environment = GameEnvironment.Create(WindowType.Window))
+		{
+			Sdl.SDL.SDL_Event sdlEvent = new Sdl.SDL.SDL_Event { type = 24 };  // SDL_USEREVENT
+			for (int i = 0; i < 20; i++)
+				SDL_PushEvent(ref sdlEvent);
+			sdlEvent.type = (byte)Sdl.SDL.SDL_EventType.SDL_QUIT;
+			SDL_PushEvent(ref sdlEvent);
+
+			CountingGame game = new CountingGame();
+			environment.Run(game);
+
+			Assert.Equal(1, game.Updates);
 		}
 	}
 

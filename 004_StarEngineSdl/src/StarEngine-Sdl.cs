@@ -588,9 +588,8 @@ namespace StarEngine.Sdl
 
 				this.SdlInput.Update(this.SdlScreen);
 
-				// Only one SDL event is taken per frame. Any others wait in the queue for the next
-				// frames.
-				if (sdl.SDL_PollEvent(ref this.SdlEvent) != 0)
+				// Every queued SDL event is taken each frame, so a quit is not held up behind others.
+				while (sdl.SDL_PollEvent(ref this.SdlEvent) != 0)
 					if (this.SdlEvent.type == ((byte)sdl.SDL_EventType.SDL_QUIT))
 						this.Terminate();
 				
@@ -598,10 +597,9 @@ namespace StarEngine.Sdl
 				{
 					int ltime = Environment.TickCount;
 					// Elapsed milliseconds are scaled by Fps / 10, and a frame is due once the sum
-					// reaches 100. The integer division means Fps counts in steps of ten, so 65
-					// behaves like 60. Example at 60: 17 ms × 6 = 102, so the frame runs and 2
+					// reaches 100. Example at 60: 17 ms × 6 = 102, so the frame runs and 2
 					// carries over.
-					int ftime = (ltime - stime) * (waitCount / 10) + fdif;
+					int ftime = (ltime - stime) * waitCount / 10 + fdif;
 
 					// Sleeps in 1 ms steps rather than for the whole remaining time, so the check
 					// is repeated often.
