@@ -47,6 +47,9 @@ public class GameConfigTests
 		Assert.Equal(38, up[0].Number);
 		Assert.Equal(-8, up[1].Number);
 		Assert.Equal(0, up[1].DeviceNumber);
+
+		Assert.Empty(config.VirtualKeyMap["Down"]);
+		Assert.Equal(new[] { "Fire", "Up" }, config.VirtualKeyMap.Keys);
 	}
 
 	[Fact]

@@ -50,7 +50,7 @@ namespace StarEngine.Xml
 
                 // Each child is one binding, and a control may have several. Their order in the
                 // file is kept in the control's list.
-                foreach (XmlNode keyNode in virtualKeyNode.ChildNodes)
+                foreach (XmlNode keyNode in virtualKeyNode.SelectNodes("*"))
                 {
                     string deviceTypeValue = keyNode.Attributes["deviceType"].InnerText;
                     KeyDeviceType deviceType = (KeyDeviceType)Enum.Parse(typeof(KeyDeviceType), deviceTypeValue);
@@ -106,7 +106,7 @@ namespace StarEngine.Xml
             = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Key>>();
         private VirtualKeyMap() { }
 
-        public System.Collections.Generic.IEnumerable<Key> this[string name] { get { return Dictionary.ContainsKey(name) ? Dictionary[name] : (Dictionary[name] = null); } }
+        public System.Collections.Generic.IEnumerable<Key> this[string name] { get { return Dictionary.ContainsKey(name) ? Dictionary[name] : new System.Collections.Generic.List<Key>(); } }
         private void Add(string name, Key key)
         {
             // The list is created on the first binding for a name. Later VirtualKey elements with
