@@ -277,13 +277,7 @@ namespace Ruby
         private static extern int rb_call_super_(int argc);
 
         [DllImport(RubyDll, EntryPoint = "rb_call_super")]
-        private static extern int rb_call_super_(int argc, int arg1);
-
-        [DllImport(RubyDll, EntryPoint = "rb_call_super")]
-        private static extern int rb_call_super_(int argc, int arg1, int arg2);
-
-        [DllImport(RubyDll, EntryPoint = "rb_call_super")]
-        private static extern int rb_call_super_(int argc, int arg1, int arg2, int arg3);
+        private static extern int rb_call_super_(int argc, int[] argv);
 
         [DllImport(RubyDll)]
         public static extern int rb_ivar_get(int obj, int id);
@@ -683,17 +677,17 @@ namespace Ruby
 
         public static int rb_call_super(int arg1)
         {
-            return rb_call_super_(1, arg1);
+            return rb_call_super_(1, new int[] { arg1 });
         }
 
         public static int rb_call_super(int arg1, int arg2)
         {
-            return rb_call_super_(2, arg1, arg2);
+            return rb_call_super_(2, new int[] { arg1, arg2 });
         }
 
         public static int rb_call_super(int arg1, int arg2, int arg3)
         {
-            return rb_call_super_(3, arg1, arg2, arg3);
+            return rb_call_super_(3, new int[] { arg1, arg2, arg3 });
         }
         #endregion
 
