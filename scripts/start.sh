@@ -4,8 +4,8 @@
 set -eu
 cd "$(dirname "$0")/.."
 bash scripts/install.sh
-dotnet build -nologo -v q 002_StarEngineLauncher/StarEngineLauncher.csproj
-cd 002_StarEngineLauncher/bin/Debug/net48
+dotnet build -nologo -v q StarEngine.Launcher/StarEngineLauncher.csproj
+cd StarEngine.Launcher/bin/Debug/net48
 # The launcher's single-instance check counts processes by name: under plain mono every program is
 # mono-sgen, so the launcher runs under a copy of the runtime that bears its own name.
 cp -u /usr/bin/mono-sgen StarEngineLauncher
