@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using nint = System.IntPtr;
 
 namespace Sdl
 {
@@ -15,10 +14,10 @@ namespace Sdl
         /// <summary>
         /// Native function pointers for the stream callbacks, kept as raw addresses.
         /// </summary>
-        public nint seek;
-        public nint read;
-        public nint write;
-        public nint close;
+        public IntPtr seek;
+        public IntPtr read;
+        public IntPtr write;
+        public IntPtr close;
 
         public int type;
         public SDL_RWops_hidden hidden;
@@ -45,22 +44,22 @@ namespace Sdl
             /// <summary>
             /// Trailing underscore avoids the C# keyword base.
             /// </summary>
-            public nint base_;
-            public nint here;
-            public nint stop;
+            public IntPtr base_;
+            public IntPtr here;
+            public IntPtr stop;
         }
 
         [StructLayout (LayoutKind.Sequential)]
         public struct SDL_RWops_stdio
         {
             public int autoclose;
-            public nint fp;
+            public IntPtr fp;
         }
 
         [StructLayout (LayoutKind.Sequential)]
         public struct SDL_RWops_unknown
         {
-            public nint data1;
+            public IntPtr data1;
         }
     }
 
@@ -68,8 +67,8 @@ namespace Sdl
 	[CLSCompliant(true)]
     public struct SDL_RWopsH
     {
-        public nint hMem;
-        public nint Handle;
+        public IntPtr hMem;
+        public IntPtr Handle;
         public int Length;
     }
 }
