@@ -21,16 +21,16 @@ namespace StarEngine.Sdl
 			Input.KeyboardKeyMap = new Dictionary<Keys, sdl.SDLKey>();
 
 			for (int i = 0; i < 26; i++)
-				Input.KeyboardKeyMap.Add((Keys)(Keys.A + i), (sdl.SDLKey)('a' + i));
+				Input.KeyboardKeyMap.Add(Keys.A + i, sdl.SDLKey.SDLK_a + i);
 
 			for (int i = 0; i < 10; i++)
-				Input.KeyboardKeyMap.Add((Keys)(Keys.D0 + i), (sdl.SDLKey)((int)sdl.SDLKey.SDLK_0 + i));
+				Input.KeyboardKeyMap.Add(Keys.D0 + i, sdl.SDLKey.SDLK_0 + i);
 
 			for (int i = 0; i < 15; i++)
-				Input.KeyboardKeyMap.Add((Keys)(Keys.F1 + i), (sdl.SDLKey)((int)sdl.SDLKey.SDLK_F1 + i));
+				Input.KeyboardKeyMap.Add(Keys.F1 + i, sdl.SDLKey.SDLK_F1 + i);
 
 			for (int i = 0; i < 10; i++)
-				Input.KeyboardKeyMap.Add((Keys)(Keys.NumPad0 + i), (sdl.SDLKey)((int)sdl.SDLKey.SDLK_KP0 + i));
+				Input.KeyboardKeyMap.Add(Keys.NumPad0 + i, sdl.SDLKey.SDLK_KP0 + i);
 
 			Input.KeyboardKeyMap.Add(Keys.Add, sdl.SDLKey.SDLK_KP_PLUS);
 			Input.KeyboardKeyMap.Add(Keys.Back, sdl.SDLKey.SDLK_BACKSPACE);
@@ -89,7 +89,7 @@ namespace StarEngine.Sdl
 
 		private IntPtr[] SdlJoysticks;
 
-		private Point mouseCursorLocatin = Point.Empty;
+		private Point mouseLocation = Point.Empty;
 
 		private Input()
 		{
@@ -210,8 +210,8 @@ namespace StarEngine.Sdl
 
 		public Point MouseLocation
 		{
-			get { return this.mouseCursorLocatin; }
-			private set { this.mouseCursorLocatin = value; }
+			get { return this.mouseLocation; }
+			private set { this.mouseLocation = value; }
 		}
 
 		#endregion
