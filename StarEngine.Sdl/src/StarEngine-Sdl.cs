@@ -577,7 +577,7 @@ namespace StarEngine.Sdl
 			int stime = Environment.TickCount;
 			int rstime = stime;
 			int fdif = 0;
-			int waitCount = game.Fps;
+			int fps = game.Fps;
 			int frames = 0;
 
 			do
@@ -599,7 +599,7 @@ namespace StarEngine.Sdl
 					// Elapsed milliseconds are scaled by Fps / 10, and a frame is due once the sum
 					// reaches 100. Example at 60: 17 ms × 6 = 102, so the frame runs and 2
 					// carries over.
-					int ftime = (ltime - stime) * waitCount / 10 + fdif;
+					int ftime = (ltime - stime) * fps / 10 + fdif;
 
 					// Sleeps in 1 ms steps rather than for the whole remaining time, so the check
 					// is repeated often.
@@ -618,7 +618,7 @@ namespace StarEngine.Sdl
 					// in 1000 ms gives 59.0.
 					if (ltime - rstime >= 1000)
 					{
-						this.RealFps = (double)frames / (double)(ltime - rstime) * 1000;
+						this.RealFps = (double)frames / (ltime - rstime) * 1000;
 						frames = 0;
 						rstime = ltime;
 					}
