@@ -4,7 +4,7 @@ using Ruby;
 namespace StarEngine.Ruby
 {
 	/// <summary>
-	/// An exception which is raised by the RubyScript class when Ruby raises an exception.
+	/// An exception which is raised when Ruby raises an exception.
 	/// </summary>
 	public class RubyException : Exception
 	{
@@ -23,8 +23,7 @@ namespace StarEngine.Ruby
 		internal RubyException(Exception innerException) : base(
 			RUBY.StringValuePtr(RUBY.rb_eval_string("$!.to_s")), innerException)
 		{
-			string newLine = Environment.NewLine;
-			ScriptBacktrace = RUBY.StringValuePtr(RUBY.rb_eval_string("$@.join('" + newLine + "')"));
+			ScriptBacktrace = RUBY.StringValuePtr(RUBY.rb_eval_string("$@.join('" + Environment.NewLine + "')"));
 			// Mixed line endings from the script are normalized to CRLF, so the text always uses
 			// CRLF, which matches Environment.NewLine only on Windows.
 			ScriptBacktrace = new System.Text.RegularExpressions.Regex(@"\r\n|\r|\n").Replace(ScriptBacktrace, "\r\n");
