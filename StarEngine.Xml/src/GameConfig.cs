@@ -55,7 +55,6 @@ namespace StarEngine.Xml
                     string deviceTypeValue = keyNode.Attributes["deviceType"].InnerText;
                     KeyDeviceType deviceType = (KeyDeviceType)Enum.Parse(typeof(KeyDeviceType), deviceTypeValue);
 
-                    // Bliver sat til 0 hvis der ikke er en `deviceNumber` attribut.
                     int deviceNumber = 0;
                     // Without a deviceNumber attribute the binding uses device 0.
                     XmlAttribute deviceNumberAttrib = keyNode.Attributes["deviceNumber"];
@@ -66,7 +65,7 @@ namespace StarEngine.Xml
                     int number;
                     // A numeric value is used as is; only a value that doesn't parse as an int is
                     // read as a name.
-                    if (!int.TryParse(numberValue, out number)) // Converting was manners.
+                    if (!int.TryParse(numberValue, out number))
                     {
                         switch (deviceType)
                         {
